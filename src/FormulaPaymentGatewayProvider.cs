@@ -25,11 +25,10 @@ namespace Welririx.Cashiering.PaymentGateways
 
             try
             {
-                object unused;
                 // Handler arguments are passed in a fixed order: merchant account, payment,
                 // authorization. Any value the handler returns is discarded; only its Result
                 // counts.
-                result += ServerApplication.InvokeSpecificEvent(formula, merchantAccount.UserInfo, out unused, new object[] { merchantAccount, payment, authorization });
+                result += ServerApplication.InvokeSpecificEvent(formula, merchantAccount.UserInfo, out _, new object[] { merchantAccount, payment, authorization });
             }
             catch (Exception ex)
             {

@@ -25,9 +25,8 @@ namespace Welririx.Cashiering.PaymentGateways
             string referenceNumber = string.IsNullOrWhiteSpace(referenceAuthorization.TransactionReferenceNumber) ? referenceAuthorization.PaymentServerTransactionKey.ToString() : referenceAuthorization.TransactionReferenceNumber;
 
             bool isSettled;
-            string originalReferenceTransactionReference = string.Empty;
             // The inquiry decides between a void and a credit, so if it fails no reversal is sent.
-            result += PaypalInquiryTransaction(merchantAccount, reversalAuthorization, referenceNumber, out isSettled, out originalReferenceTransactionReference);
+            result += PaypalInquiryTransaction(merchantAccount, reversalAuthorization, referenceNumber, out isSettled, out _);
             if (result.IsSuccess)
             {
                 // An unsettled transaction has no batch yet and can still be voided; once batched,
@@ -51,8 +50,7 @@ namespace Welririx.Cashiering.PaymentGateways
             WS.BaseTender tenderType = GetTenderType(payment, merchantAccount);
             var transaction = new SaleTransaction(GetPaypalUser(merchantAccount), GetPaypalConnection(merchantAccount), GetPaypalInvoice(payment.TransactionAmount, payment.TransactionNumber.ToString()), tenderType, PayflowUtility.RequestId);
 
-            WS.Response response = null;
-            result += SendPayFlowProRequest(authorizationTransaction, transaction, out response);
+            result += SendPayFlowProRequest(authorizationTransaction, transaction, out _);
             return result;
         }
 
@@ -67,8 +65,7 @@ namespace Welririx.Cashiering.PaymentGateways
             // uses the original amount.
             var transaction = new CreditTransaction(referenceNumber, GetPaypalUser(merchantAccount), GetPaypalConnection(merchantAccount), PayflowUtility.RequestId);
 
-            WS.Response response = null;
-            result += SendPayFlowProRequest(reversalAuthorization, transaction, out response);
+            result += SendPayFlowProRequest(reversalAuthorization, transaction, out _);
             return result;
         }
 
@@ -79,8 +76,7 @@ namespace Welririx.Cashiering.PaymentGateways
 
             VoidTransaction transaction = new VoidTransaction(referenceNumber, GetPaypalUser(merchantAccount), GetPaypalConnection(merchantAccount), PayflowUtility.RequestId);
 
-            WS.Response response = null;
-            result += SendPayFlowProRequest(reversalAuthorization, transaction, out response);
+            result += SendPayFlowProRequest(reversalAuthorization, transaction, out _);
             return result;
         }
 
@@ -171,14 +167,12 @@ namespace Welririx.Cashiering.PaymentGateways
             var custProp = merchantAccount.MerchantAccountCustPropToMerchantAccount.Cast<IMerchantAccountCustProp>().FirstOrDefault(custprop => custprop.Name.ToUpper() == "PARTNER");
             string partnerString = (custProp != null ? custProp.Value : "Paypal");
 
-            var user = new WS.UserInfo(merchantAccount.AccountUserNameString, merchantAccount.AccountIDString, partnerString, merchantAccount.AccountPasswordString);
-            return user;
+            return new WS.UserInfo(merchantAccount.AccountUserNameString, merchantAccount.AccountIDString, partnerString, merchantAccount.AccountPasswordString);
         }
 
         private WS.PayflowConnectionData GetPaypalConnection(IMerchantAccount merchantAccount)
         {
-            WS.PayflowConnectionData connection = new PayflowConnectionData(merchantAccount.HostAddr, merchantAccount.HostPort, merchantAccount.TimeOut);
-            return connection;
+            return new PayflowConnectionData(merchantAccount.HostAddr, merchantAccount.HostPort, merchantAccount.TimeOut);
         }
 
         private WS.Invoice GetPaypalInvoice(decimal transactionAmount, string customerReferenceNumber)
@@ -187,8 +181,7 @@ namespace Welririx.Cashiering.PaymentGateways
 
             // Rounds to cents before sending, e.g. 10.005 becomes 10.00 (banker's rounding by
             // default).
-            var amt = new Currency(Decimal.Round(transactionAmount, 2));
-            invoice.Amt = amt;
+            invoice.Amt = new Currency(Decimal.Round(transactionAmount, 2));
             invoice.PoNum = "";
             invoice.CustRef = customerReferenceNumber;
             invoice.Desc = string.Format("Dorveren Drawer Transaction #{0}", customerReferenceNumber);
@@ -239,13 +232,11 @@ namespace Welririx.Cashiering.PaymentGateways
 
         private static CardTender GetCardTender(IDrawerTransaction payment)
         {
-            string expdate;
             // Expiration is sent as MMyy, e.g. March 2027 becomes "0327".
-            expdate = payment.CardExpirationDate.ToString("MM") + payment.CardExpirationDate.ToString("yy");
+            string expdate = payment.CardExpirationDate.ToString("MM") + payment.CardExpirationDate.ToString("yy");
             var c = new CreditCard(payment.CardNumber, expdate);
             c.Cvv2 = payment.CardCvv;
-            var cardTender = new CardTender(c);
-            return cardTender;
+            return new CardTender(c);
         }
 
         private static ACHTender GetCheckACHTender(IDrawerTransaction payment, IMerchantAccount account)
