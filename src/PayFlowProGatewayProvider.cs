@@ -104,7 +104,7 @@ namespace Welririx.Cashiering.PaymentGateways
                     {
                         // A batch ID above zero means settled; "0" or null means unsettled. A
                         // non-numeric batch ID throws FormatException here, outside any catch.
-                        isSettled = response.TransactionResponse.BatchId != null && Int32.Parse(response.TransactionResponse.BatchId) > 0 ? true : false;
+                        isSettled = response.TransactionResponse.BatchId != null && Int32.Parse(response.TransactionResponse.BatchId) > 0;
                         originalReferenceTransactionReference = response.TransactionResponse.OrigPnref;
                     }
                 }
