@@ -234,19 +234,19 @@ namespace Welririx.Cashiering.PaymentGateways
         {
             // Expiration is sent as MMyy, e.g. March 2027 becomes "0327".
             string expdate = payment.CardExpirationDate.ToString("MM") + payment.CardExpirationDate.ToString("yy");
-            var c = new CreditCard(payment.CardNumber, expdate);
-            c.Cvv2 = payment.CardCvv;
-            return new CardTender(c);
+            var creditCard = new CreditCard(payment.CardNumber, expdate);
+            creditCard.Cvv2 = payment.CardCvv;
+            return new CardTender(creditCard);
         }
 
         private static ACHTender GetCheckACHTender(IDrawerTransaction payment, IMerchantAccount account)
         {
-            var b = new BankAcct(payment.CheckAccNo, payment.CheckRoutingNo);
+            var bankAccount = new BankAcct(payment.CheckAccNo, payment.CheckRoutingNo);
             // This Name is overwritten two lines below by the account holder name.
-            b.Name = payment.CheckIssuingBank;
-            b.AcctType = payment.PaymentAccountType;
-            b.Name = payment.CheckAccountholderName;
-            var achTender = new ACHTender(b);
+            bankAccount.Name = payment.CheckIssuingBank;
+            bankAccount.AcctType = payment.PaymentAccountType;
+            bankAccount.Name = payment.CheckAccountholderName;
+            var achTender = new ACHTender(bankAccount);
             if (account.IsEcommerce)
             {
                 // E-commerce merchant accounts send the ACH authorization type "WEB".
